@@ -127,15 +127,14 @@ namespace Ixvera.Proglibs.Ipc2
             {
                 client.NoDelay = true;
                 System.IO.BinaryReader reader = new System.IO.BinaryReader(client.GetStream());
-                bool accepted = StringMarshaller.Decode(reader, null) == serverName;
-                int count = IntMarshaller.Decode(reader, null);
-                accepted &= count == interfaceNames.Count;
-                for (int i = 0; i < count; i++)
+                string name = StringMarshaller.Decode(reader, null);
+                System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+                for (int count = IntMarshaller.Decode(reader, null); count > 0; count--)
                 {
-                    accepted &= StringMarshaller.Decode(reader, null) == (i < interfaceNames.Count ? interfaceNames[i] : null);
+                    names.Add(StringMarshaller.Decode(reader, null));
                 }
                 string chksum = StringMarshaller.Decode(reader, null);
-                accepted &= chksum == "" || chksum == mProtocolChksum;
+                bool accepted = name == serverName && System.Linq.Enumerable.SequenceEqual(names, interfaceNames) && (chksum == "" || chksum == mProtocolChksum);
                 if (!accepted)
                 {
                     client.GetStream().WriteByte(0);
