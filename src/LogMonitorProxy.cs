@@ -55,7 +55,7 @@ namespace Ixvera.IFace.Logmonitor
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 1, mConnectionHandler);
-                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) mReferenceCount, mConnectionHandler);
+                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
                 mConnectionHandler.Free(rval);
             }
@@ -101,8 +101,7 @@ namespace Ixvera.IFace.Logmonitor
         
         public bool GetNextControllerError(out LogMessage error)
         {
-            int sz = 9 ;
-            Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(sz);
+            Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(9);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 3, mConnectionHandler);
@@ -121,8 +120,7 @@ namespace Ixvera.IFace.Logmonitor
         
         public void UnregisterClient()
         {
-            int sz = 9 ;
-            Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(sz);
+            Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(9);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 4, mConnectionHandler);

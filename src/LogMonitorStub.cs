@@ -36,8 +36,7 @@ namespace Ixvera.IFace.Logmonitor
             // The module id byte is read only to advance past it.
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
             int msgId = Ixvera.Proglibs.Ipc2.IntMarshaller.Decode(data.Reader, ch);
-            FunctionID msgIdAsEnum = (FunctionID) msgId;
-            switch(msgIdAsEnum)
+            switch((FunctionID) msgId)
             {
                 case FunctionID.LOGMONITOR__CONNECT: 
                     int rvalSize = 0;
@@ -67,8 +66,7 @@ namespace Ixvera.IFace.Logmonitor
                     // buffer.
                     ch.Free(data);
                     Instance.RegisterClient(client, clientName);
-                    int registerClientSz = 0;
-                    rval = ch.Allocate(registerClientSz);
+                    rval = ch.Allocate(0);
                     break;
                 case FunctionID.LOGMONITOR_GET_NEXT_CONTROLLER_ERROR: 
                     ch.Free(data);
@@ -86,8 +84,7 @@ namespace Ixvera.IFace.Logmonitor
                 case FunctionID.LOGMONITOR_UNREGISTER_CLIENT: 
                     ch.Free(data);
                     Instance.UnregisterClient();
-                    int unregisterClientSz = 0;
-                    rval = ch.Allocate(unregisterClientSz);
+                    rval = ch.Allocate(0);
                     break;
                 // An unknown method id is fatal, and no reply is built for it.
                 default: 

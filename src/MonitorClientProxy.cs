@@ -46,7 +46,7 @@ namespace Ixvera.IFace.Logmonitor
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 5, mConnectionHandler);
-                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) mReferenceCount, mConnectionHandler);
+                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
                 mConnectionHandler.Free(rval);
             }

@@ -31,8 +31,7 @@ namespace Ixvera.IFace.Logmonitor
             Ixvera.Proglibs.Ipc2.ByteStream rval = null;
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Decode(data.Reader, ch);
             int msgId = Ixvera.Proglibs.Ipc2.IntMarshaller.Decode(data.Reader, ch);
-            FunctionID msgIdAsEnum = (FunctionID) msgId;
-            switch(msgIdAsEnum)
+            switch((FunctionID) msgId)
             {
                 case FunctionID.MONITORCLIENT__REMOVE_REF: 
                     int amount = Ixvera.Proglibs.Ipc2.IntMarshaller.Decode(data.Reader, ch);
@@ -47,8 +46,7 @@ namespace Ixvera.IFace.Logmonitor
                     LogMessage message = Ixvera.IFace.Logmonitor.LogMessageMarshaller.Decode(data.Reader, ch, mBrokers);
                     ch.Free(data);
                     Instance.NotifyLogMessage(message);
-                    int notifyLogMessageSz = 0;
-                    rval = ch.Allocate(notifyLogMessageSz);
+                    rval = ch.Allocate(0);
                     break;
                 // An unknown method id is fatal, and no reply is built for it.
                 default: 
