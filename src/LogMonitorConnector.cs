@@ -44,7 +44,7 @@ namespace Ixvera.IFace.Logmonitor
             
             // The factory runs per connection. Each connection gets its own stub wrapping the same
             // instance.
-            sInstance.RegisterServerImpl("LOGMONITOR", allowRemote, typeof(ILogMonitor), instance, (key, id, ch) => {
+            sInstance.RegisterServerImpl(Defines.ModuleName, allowRemote, typeof(ILogMonitor), instance, (key, id, ch) => {
                                                                                                                                                    return brokers.Logmonitor.MakeLogMonitorStub(key, id, ch, brokers, instance);
                                                                                                                                                }, interfaceNames);
         }
@@ -76,13 +76,13 @@ namespace Ixvera.IFace.Logmonitor
             interfaceNames.Add("datetime");
             
             // A null host is what the parameterless Connect overloads pass.
-            Ixvera.Proglibs.Ipc2.ConnectionHandler ch = sInstance.ConnectImpl("LOGMONITOR", host, interfaceNames);
+            Ixvera.Proglibs.Ipc2.ConnectionHandler ch = sInstance.ConnectImpl(Defines.ModuleName, host, interfaceNames);
             // 9 bytes = stub id (4) + module id (1) + method id (4). Here all three are zero. The
             // reply carries a reference to the server object and the server's version string.
             Ixvera.Proglibs.Ipc2.ByteStream toSend = ch.Allocate(9);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 0, ch);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, 0, ch);
-            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 0, ch);
+            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.LOGMONITOR__CONNECT, ch);
             Ixvera.Proglibs.Ipc2.ByteStream rval = ch.Send(toSend, true);
             // The reference has to be decoded before the version string, because the stub writes
             // them in that order.

@@ -49,12 +49,12 @@ namespace Ixvera.IFace.Logmonitor
             mDisposed = true;
             if (mConnectionHandler.IsConnected)
             {
-                // 13 bytes = 9-byte header + 4-byte amount. Method 1 is the remove-reference call.
+                // 13 bytes = 9-byte header + 4-byte amount.
                 // If this proxy was handed out 3 times, the server's stub count drops by 3.
                 Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(13);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 1, mConnectionHandler);
+                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.LOGMONITOR__REMOVE_REF, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
                 mConnectionHandler.Free(rval);
@@ -87,7 +87,7 @@ namespace Ixvera.IFace.Logmonitor
             Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(sz);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 2, mConnectionHandler);
+            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.LOGMONITOR_REGISTER_CLIENT, mConnectionHandler);
             // The client object is written before the name, in the order the stub reads them.
             Ixvera.IFace.Logmonitor.MonitorClientMarshaller.Encode(toSend.Writer, client, mConnectionHandler, mBrokers);
             Ixvera.Proglibs.Ipc2.StringMarshaller.Encode(toSend.Writer, clientName, mConnectionHandler);
@@ -104,7 +104,7 @@ namespace Ixvera.IFace.Logmonitor
             Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(9);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 3, mConnectionHandler);
+            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.LOGMONITOR_GET_NEXT_CONTROLLER_ERROR, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
             // A null reply means the connection dropped. With an out parameter there is nothing to
             // return, so this is asserted.
@@ -123,7 +123,7 @@ namespace Ixvera.IFace.Logmonitor
             Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(9);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 4, mConnectionHandler);
+            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.LOGMONITOR_UNREGISTER_CLIENT, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
             mConnectionHandler.Free(rval);
             System.GC.KeepAlive(this);

@@ -40,12 +40,11 @@ namespace Ixvera.IFace.Logmonitor
             mDisposed = true;
             if (mConnectionHandler.IsConnected)
             {
-                // 13 bytes = 9-byte header + 4-byte amount. Method 5 is this interface's
-                // remove-reference call.
+                // 13 bytes = 9-byte header + 4-byte amount.
                 Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(13);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 5, mConnectionHandler);
+                Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.MONITORCLIENT__REMOVE_REF, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, mReferenceCount, mConnectionHandler);
                 Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
                 mConnectionHandler.Free(rval);
@@ -71,7 +70,7 @@ namespace Ixvera.IFace.Logmonitor
             Ixvera.Proglibs.Ipc2.ByteStream toSend = mConnectionHandler.Allocate(sz);
             Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, StubId, mConnectionHandler);
             Ixvera.Proglibs.Ipc2.ByteMarshaller.Encode(toSend.Writer, mModuleId, mConnectionHandler);
-            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, 6, mConnectionHandler);
+            Ixvera.Proglibs.Ipc2.IntMarshaller.Encode(toSend.Writer, (int) FunctionID.MONITORCLIENT_NOTIFY_LOG_MESSAGE, mConnectionHandler);
             Ixvera.IFace.Logmonitor.LogMessageMarshaller.Encode(toSend.Writer, message, mConnectionHandler, mBrokers);
             Ixvera.Proglibs.Ipc2.ByteStream rval = mConnectionHandler.Send(toSend, true);
             mConnectionHandler.Free(rval);
