@@ -15,7 +15,9 @@ namespace Ixvera.IFace.Logmonitor
         /// <summary>
         /// A single shared connector backs every static Register, Connect and Disconnect call.
         /// </summary>
-        static private LogMonitorConnector sInstance = new LogMonitorConnector();        public static void RegisterServer(ILogMonitor instance)
+        static private LogMonitorConnector sInstance = new LogMonitorConnector();
+        
+        public static void RegisterServer(ILogMonitor instance)
         {
             RegisterServerUsingBrokers(instance, false, new InterfaceBrokers());
         }
